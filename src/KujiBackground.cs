@@ -4,6 +4,7 @@
 using System;
 using System.Numerics;
 using ImGuiNET;
+using RecompOne.Runtime.Host.Window;
 
 namespace TenchuSARecomp;
 

@@ -132,9 +132,10 @@ public sealed class SplashScreen : IPanel {
         float btnW = 320f;
         var picker = new Vector2(btnW, HostFonts.Ui.HasValue ? 58f : 46f);
         if (CenteredButton("Play Game", picker, width)) Close(SplashChoice.Play);
-        // SetItemDefaultFocus applies to the last item, so it must directly follow the Play
-        // button.
-        if (_focusPending) { ImGui.SetItemDefaultFocus(); _focusPending = false; }
+        // SetKeyboardFocusHere(-1) applies to the last item, so it must directly follow the Play
+        // button. Unlike SetItemDefaultFocus it also works when the window is not appearing, as
+        // after Back, and shows the focus so the first Enter presses Play.
+        if (_focusPending) { ImGui.SetKeyboardFocusHere(-1); _focusPending = false; }
         ImGui.Dummy(new Vector2(0, 8));
         if (CenteredButton("About", picker, width)) _credits = true;
         ImGui.Dummy(new Vector2(0, 8));
