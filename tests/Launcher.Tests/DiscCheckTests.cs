@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using DiscUtils.Iso9660;
@@ -22,7 +21,7 @@ public class DiscCheckTests {
         using (FileStream bin = File.Create(Path.Combine(dir, "game.bin"))) {
             for (int s = 0; s < image.Length / 2048; s++) {
                 // MODE2 sectors: sync, header and subheader before the data, EDC/ECC after it.
-                if (mode == "MODE2/2352") bin.Write(new byte[] { 0, 255, 255, 255, 255, 255, 255, 255, 255, 255, 255, 0 }.Concat(new byte[12]).ToArray());
+                if (mode == "MODE2/2352") bin.Write(new byte[24]);
                 bin.Write(image, s * 2048, 2048);
                 if (mode == "MODE2/2352") bin.Write(new byte[280]);
             }
