@@ -40,6 +40,7 @@ public static class HostFonts {
         if (glyphs != null) {
             var merge = new ImFontConfigPtr(ImGuiNative.ImFontConfig_ImFontConfig()) { MergeMode = true, OversampleH = 1 };
             atlas.AddFontFromFileTTF(Need(glyphs), Ui.HasValue ? 24f : 13f, merge, atlas.GetGlyphRangesJapanese());
+            merge.Destroy();
         }
         if (display == null) return;
         Title = atlas.AddFontFromFileTTF(display, TitleSize);
