@@ -15,7 +15,6 @@
 using System.Collections.Generic;
 using RecompOne.Recompiler.Config;
 using RecompOne.Runtime.Cdrom;
-using RecompOne.Runtime.Host.Window;
 
 namespace TenchuSARecomp;
 
