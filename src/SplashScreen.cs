@@ -38,7 +38,7 @@ public sealed class SplashScreen : IPanel {
     private const string TitleBottom = "STEALTH ASSASSINS";
     private const string Subtitle = "Recompilation";
     private const string AppVersion = "0.1.0";
-    private const string PopupId = "##splash";
+    private const string WindowId = "##splash";
 
     private static readonly Vector4 Bg        = new(0.110f, 0.110f, 0.120f, 1f);
     private static readonly Vector4 Text      = new(0.940f, 0.940f, 0.950f, 1f);
@@ -74,7 +74,7 @@ public sealed class SplashScreen : IPanel {
         ImGui.PushStyleVar(ImGuiStyleVar.FrameBorderSize, 1f);
         ImGui.PushStyleVar(ImGuiStyleVar.FrameRounding, 3f);
 
-        if (ImGui.Begin(PopupId, ImGuiWindowFlags.NoTitleBar | ImGuiWindowFlags.NoResize |
+        if (ImGui.Begin(WindowId, ImGuiWindowFlags.NoTitleBar | ImGuiWindowFlags.NoResize |
                 ImGuiWindowFlags.NoMove | ImGuiWindowFlags.NoScrollbar | ImGuiWindowFlags.NoCollapse |
                 ImGuiWindowFlags.NoSavedSettings | ImGuiWindowFlags.NoNavFocus)) {
             // The seal ring, behind the menu.
