@@ -129,17 +129,16 @@ public sealed class SplashScreen : IPanel {
 
         ImGui.Dummy(new Vector2(0, 40));
         Push(HostFonts.Ui);
-        float btnW = 320f;
-        var picker = new Vector2(btnW, HostFonts.Ui.HasValue ? 58f : 46f);
-        if (CenteredButton("Play Game", picker, width)) Close(SplashChoice.Play);
+        var buttonSize = new Vector2(320f, HostFonts.Ui.HasValue ? 58f : 46f);
+        if (CenteredButton("Play Game", buttonSize, width)) Close(SplashChoice.Play);
         // SetKeyboardFocusHere(-1) applies to the last item, so it must directly follow the Play
         // button. Unlike SetItemDefaultFocus it also works when the window is not appearing, as
         // after Back, and shows the focus so the first Enter presses Play.
         if (_focusPending) { ImGui.SetKeyboardFocusHere(-1); _focusPending = false; }
         ImGui.Dummy(new Vector2(0, 8));
-        if (CenteredButton("About", picker, width)) _credits = true;
+        if (CenteredButton("About", buttonSize, width)) _credits = true;
         ImGui.Dummy(new Vector2(0, 8));
-        if (CenteredButton("Exit", picker, width)) Close(SplashChoice.Exit);
+        if (CenteredButton("Exit", buttonSize, width)) Close(SplashChoice.Exit);
         Pop(HostFonts.Ui);
 
         ImGui.Dummy(new Vector2(0, 28));
