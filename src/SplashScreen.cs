@@ -20,7 +20,7 @@ public sealed class SplashScreen : IPanel {
     /// <summary>
     /// Focus the window only on its first frame, so other windows can take focus afterwards.
     /// </summary>
-    private bool _pendingOpen = true;
+    private bool _focusWindowPending = true;
     private bool _credits;
     /// <summary>
     /// Gives Play the default nav focus on the first menu frame and again after returning from
@@ -61,7 +61,7 @@ public sealed class SplashScreen : IPanel {
         ImGuiViewportPtr vp = ImGui.GetMainViewport();
         ImGui.SetNextWindowPos(vp.WorkPos);
         ImGui.SetNextWindowSize(vp.WorkSize);
-        if (_pendingOpen) { ImGui.SetNextWindowFocus(); _pendingOpen = false; }
+        if (_focusWindowPending) { ImGui.SetNextWindowFocus(); _focusWindowPending = false; }
 
         ImGui.PushStyleColor(ImGuiCol.WindowBg, Bg);
         ImGui.PushStyleColor(ImGuiCol.Text, Text);
